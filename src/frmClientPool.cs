@@ -144,6 +144,7 @@ namespace ReportManager
         public frmClientPool()
         {
             InitializeComponent();
+            ReadCommandLineArgs();
 
             string fileControl = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "report_manager.control");
             // Результат предыдущей установки компонент был "руками" занесён в файл управления. Надо его прочесть и удалить, чтобы больше не мозолил глаз.
@@ -463,7 +464,14 @@ namespace ReportManager
             var start = new ProcessStartInfo();
 
 
-            var excel = Type.GetTypeFromProgID("Excel.Application");
+            Type excel = null;
+            try
+            {
+                excel = Type.GetTypeFromProgID("Excel.Application");
+            }
+            catch (NotImplementedException)
+            {
+            }
             
             if (external && (task.ReportMode.ToLower() == "excel" || task.ReportMode.ToLower() == "excel2007"))
             {
@@ -813,7 +821,7 @@ namespace ReportManager
             {
                 CommandLineArgs.IsArgs = true;
 
-                string str = args.Substring(args.IndexOf("/PORT:") + 5, 5);
+                string str = args.Substring(args.IndexOf("/PORT:") + 6, 5);
                 int resultPort;
                 CommandLineArgs.Port = int.TryParse(str, out resultPort) ? resultPort : 19589;
 
@@ -827,7 +835,7 @@ namespace ReportManager
                 length = args.IndexOf("\"", index + 1) - index;
                 CommandLineArgs.ConfigPath = args.Substring(index + 1, length - 1);
 
-                m_NoUpdate = args.IndexOf("/NOUPDATE") != -1;
+                m_NoUpdate = CommandLineArgs.NoUpdate = args.IndexOf("/NOUPDATE") != -1;
             }
         }
 
@@ -1333,8 +1341,7 @@ namespace ReportManager
                         task.Path = new List<string> {"• Нет данных для печати"};
                         task.ProtocolAppend("Нет данных для печати. Расчёт отчёта был остановлен.", "");
                     }
-                    else
-                        al[0].SubItems[3].Text = task.Path.Count > 1
+                    al[0].SubItems[3].Text = task.Path.Count > 1
                                                      ? String.Format("Отчёт состоит из {0} документов.", task.Path.Count)
                                                      : !task.Path[0].StartsWith("@")
                                                            ? task.Path[0]
