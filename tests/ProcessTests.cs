@@ -1,0 +1,98 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using Xunit;
+
+namespace ReportManager.Tests
+{
+    /// <summary>
+    /// Программа, запущенная так, как её запускает README: в своём процессе под Mono
+    /// </summary>
+    public class ProcessTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "rm process " + Guid.NewGuid().ToString("N"));
+        private readonly int port = FormFixture.FreePort() % 1000 + 16000;
+        private Process process;
+
+        public ProcessTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "logs"));
+        }
+
+        private string Log
+        {
+            get
+            {
+                string file = Path.Combine(dir, "logs", "ReportManager.log");
+                using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    return new StreamReader(stream).ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Запуск с параметрами; Mono берёт в кавычки только аргументы с пробелами, поэтому пути с пробелами и первым идёт путь журнала
+        /// </summary>
+        private void Start(string settings, string extra)
+        {
+            File.WriteAllText(Path.Combine(dir, "settings.xml"), "<DispatcherSettings>" + settings + "</DispatcherSettings>");
+            var start = new ProcessStartInfo("mono", String.Format("ReportManager.exe \"/RM_LOG_PATH:{0}/logs\" /PORT:{1} \"/RM_CONFIG_PATH:{0}/settings.xml\" {2}", dir, port, extra))
+                {
+                    UseShellExecute = false,
+                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+                };
+            start.EnvironmentVariables["TMPDIR"] = dir;
+            start.EnvironmentVariables["XDG_DATA_HOME"] = dir;
+            process = Process.Start(start);
+            FormFixture.WaitFor(() => File.Exists(Path.Combine(dir, "logs", "ReportManager.log")) && Log.Contains("Менеджер Печати успешно запущен"), "не запущен");
+            FormFixture.WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port), "порт не слушается");
+        }
+
+        private void AssertClosedBy(string command)
+        {
+            FormFixture.Send(port, command);
+            Assert.True(process.WaitForExit(20000), "не закрылся");
+            Assert.Contains("Менеджер Печати успешно закрыт.", Log);
+        }
+
+        [Fact]
+        public void StartsWithItsArgumentsListensAndClosesByCommand()
+        {
+            string template = Path.Combine(dir, "template.txt");
+            File.WriteAllText(template, "Шаблон");
+            Start("<WorkDir>" + dir + "/out</WorkDir>", "/NOUPDATE");
+            Assert.Equal("RM", FormFixture.Send(port, "@command:CloseApplication"));
+            FormFixture.Send(port, String.Format("@task:NameReport=Процесс\nTemplateName={0}\nReportData=<D><T><a>Строка</a></T></D>", template));
+            FormFixture.WaitFor(() => Directory.Exists(Path.Combine(dir, "out")) && Directory.GetFiles(Path.Combine(dir, "out")).Any(), "нет отчёта в WorkDir");
+            AssertClosedBy("@task:DoEvent=Close");
+        }
+
+        [Fact]
+        public void StartCleansTheCacheChecksForUpdateAndClosesByLegacyCommand()
+        {
+            string cache = Path.Combine(dir, "cache"), server = Path.Combine(dir, "server");
+            Directory.CreateDirectory(cache);
+            Directory.CreateDirectory(server);
+            for (int i = 0; i < 3; i++)
+            {
+                File.WriteAllText(Path.Combine(cache, i + ".bin"), new string('x', 1000));
+                File.SetLastWriteTimeUtc(Path.Combine(cache, i + ".bin"), DateTime.UtcNow.AddDays(i - 3));
+            }
+            File.WriteAllText(Path.Combine(server, "version.txt"), "99.0");
+            string job = Path.Combine(dir, "Allabex", "ReportManager");
+            Directory.CreateDirectory(job);
+            File.WriteAllText(Path.Combine(job, "update.xml"), "<UpdateParams><Mode>Auto</Mode><Folder>" + server + "</Folder></UpdateParams>");
+            Start("<CacheEnabled>true</CacheEnabled><CacheLocalApplicationUsing>false</CacheLocalApplicationUsing><CacheBaseDir>" + cache +
+                  "</CacheBaseDir><CacheSizeLimit>2000</CacheSizeLimit>", "");
+            FormFixture.WaitFor(() => Directory.GetFiles(cache).Length == 2 && !File.Exists(Path.Combine(cache, "0.bin")), "кэш не очищен");
+            Assert.Contains("Доступна новая версия 99.0", File.ReadAllText(Path.Combine(job, "Update", "update.log")));
+            AssertClosedBy("g•t•m•n•#p•excel•gen•CloseReportManager");
+        }
+
+        public void Dispose()
+        {
+            if (process != null && !process.HasExited) process.Kill();
+        }
+    }
+}
