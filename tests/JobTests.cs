@@ -194,6 +194,29 @@ namespace ReportManager.Tests
         }
 
         [Fact]
+        public void BatchTaskWritesIntoItsFolderAndOpensIt()
+        {
+            string batch = Path.Combine(f.Dir, "пакет");
+            string[] row = Finished("Пакет", "BatchReportDir=" + batch);
+            Assert.Equal(new[] {batch, "Batch"}, new[] {Path.GetDirectoryName(row[3]), row[6]});
+            f.Click(Id(row, f), "mnuItemOpenReport");
+            f.WaitMessage("Вы можете попытаться самостоятельно её открыть:\r\n" + batch);
+        }
+
+        [Fact]
+        public void InvertAndUnselectMarkTheList()
+        {
+            Finished("Отметка");
+            Func<int[]> marks = () => f.OnUi(() => new[] {f.Form.lvTasks.Items.Count, f.Form.lvTasks.CheckedItems.Count});
+            f.Click(Guid.Empty, "tbtnSelectTask");
+            f.Settle();
+            Assert.Equal(marks()[0], marks()[1]);
+            f.Click(Guid.Empty, "tbtnUnselectTask");
+            f.Settle();
+            Assert.Equal(0, marks()[1]);
+        }
+
+        [Fact]
         public void ReportOfSeveralFilesOpensOneFromTheList()
         {
             string[] row = Finished("Несколько", "", "<A><x>1</x></A><B><y>2</y></B>");

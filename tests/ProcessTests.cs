@@ -49,6 +49,17 @@ namespace ReportManager.Tests
             FormFixture.WaitFor(() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(e => e.Port == port), "порт не слушается");
         }
 
+        /// <summary>Параметры обновления в режиме Auto и "сервер" с более новой версией; журнал обновления</summary>
+        private string UpdateLog()
+        {
+            string server = Path.Combine(dir, "server"), job = Path.Combine(dir, "Allabex", "ReportManager");
+            Directory.CreateDirectory(server);
+            Directory.CreateDirectory(job);
+            File.WriteAllText(Path.Combine(server, "version.txt"), "99.0");
+            File.WriteAllText(Path.Combine(job, "update.xml"), "<UpdateParams><Mode>Auto</Mode><Folder>" + server + "</Folder></UpdateParams>");
+            return Path.Combine(job, "Update", "update.log");
+        }
+
         private void AssertClosedBy(string command)
         {
             FormFixture.Send(port, command);
@@ -61,32 +72,29 @@ namespace ReportManager.Tests
         {
             string template = Path.Combine(dir, "template.txt");
             File.WriteAllText(template, "Шаблон");
+            string updateLog = UpdateLog();
             Start("<WorkDir>" + dir + "/out</WorkDir>", "/NOUPDATE");
             Assert.Equal("RM", FormFixture.Send(port, "@command:CloseApplication"));
             FormFixture.Send(port, String.Format("@task:NameReport=Процесс\nTemplateName={0}\nReportData=<D><T><a>Строка</a></T></D>", template));
             FormFixture.WaitFor(() => Directory.Exists(Path.Combine(dir, "out")) && Directory.GetFiles(Path.Combine(dir, "out")).Any(), "нет отчёта в WorkDir");
             AssertClosedBy("@task:DoEvent=Close");
+            Assert.False(File.Exists(updateLog) && File.ReadAllText(updateLog).Contains("Доступна новая версия"));
         }
 
         [Fact]
         public void StartCleansTheCacheChecksForUpdateAndClosesByLegacyCommand()
         {
-            string cache = Path.Combine(dir, "cache"), server = Path.Combine(dir, "server");
+            string cache = Path.Combine(dir, "cache"), updateLog = UpdateLog();
             Directory.CreateDirectory(cache);
-            Directory.CreateDirectory(server);
             for (int i = 0; i < 3; i++)
             {
                 File.WriteAllText(Path.Combine(cache, i + ".bin"), new string('x', 1000));
                 File.SetLastWriteTimeUtc(Path.Combine(cache, i + ".bin"), DateTime.UtcNow.AddDays(i - 3));
             }
-            File.WriteAllText(Path.Combine(server, "version.txt"), "99.0");
-            string job = Path.Combine(dir, "Allabex", "ReportManager");
-            Directory.CreateDirectory(job);
-            File.WriteAllText(Path.Combine(job, "update.xml"), "<UpdateParams><Mode>Auto</Mode><Folder>" + server + "</Folder></UpdateParams>");
             Start("<CacheEnabled>true</CacheEnabled><CacheLocalApplicationUsing>false</CacheLocalApplicationUsing><CacheBaseDir>" + cache +
                   "</CacheBaseDir><CacheSizeLimit>2000</CacheSizeLimit>", "");
             FormFixture.WaitFor(() => Directory.GetFiles(cache).Length == 2 && !File.Exists(Path.Combine(cache, "0.bin")), "кэш не очищен");
-            Assert.Contains("Доступна новая версия 99.0", File.ReadAllText(Path.Combine(job, "Update", "update.log")));
+            Assert.Contains("Доступна новая версия 99.0", File.ReadAllText(updateLog));
             AssertClosedBy("g•t•m•n•#p•excel•gen•CloseReportManager");
         }
 
