@@ -1759,7 +1759,7 @@ namespace ReportManager
             for (int i = 0; i < lvTasks.Items.Count; i++)
                 if (lvTasks.Items[i].SubItems[5].Text.StartsWith("Не закончен")) countTasks++;
 
-            var e = countTasks%10;
+            var e = countTasks%100 > 10 && countTasks%100 < 20 ? 0 : countTasks%10;
             switch (e)
             {
                 case 1:

@@ -91,5 +91,30 @@ namespace ReportManager.Tests
             Assert.Equal(new[] {"документ", "3 документа", "5 документов", "11 документов", "21 документ", "22 документа", "25 документов"},
                          new[] {1, 3, 5, 11, 21, 22, 25}.Select(n => (string) words.Invoke(f.Form, new object[] {n})));
         }
+
+        [Fact]
+        public void QueueCountWording()
+        {
+            MethodInfo count = typeof(frmClientPool).GetMethod("GetCountExecutableTasks", BindingFlags.NonPublic | BindingFlags.Instance);
+            string[] texts = f.OnUi(() =>
+                {
+                    ListView list = f.Form.lvTasks;
+                    try
+                    {
+                        return new[] {1, 3, 5, 11, 12, 21, 22}.Select(n =>
+                            {
+                                f.Form.lvTasks = new ListView();
+                                for (int i = 0; i < n; i++)
+                                    f.Form.lvTasks.Items.Add(new ListViewItem(new[] {"", "", "", "", "", "Не закончен."}));
+                                return (string) count.Invoke(f.Form, null);
+                            }).ToArray();
+                    }
+                    finally
+                    {
+                        f.Form.lvTasks = list;
+                    }
+                });
+            Assert.Equal(new[] {"[1] задача", "[3] задачи", "[5] задач", "[11] задач", "[12] задач", "[21] задача", "[22] задачи"}, texts);
+        }
     }
 }

@@ -105,7 +105,7 @@ namespace Allabex.Core.Repmaker
             return desc.ToString();
         }
 
-        internal static string Describe(object value)
+        private static string Describe(object value)
         {
             var data = value as DataSet;
             if (data != null) return String.Format("[{0} tables]", data.Tables.Count);
