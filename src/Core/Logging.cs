@@ -94,15 +94,16 @@ namespace Allabex.Core.Logging
         {
             get
             {
-                if (instance == null)
-                {
-                    string dir = String.IsNullOrEmpty(CommandLineArgs.LogPath)
-                                     ? Path.Combine(PathHelper.ApplicationPath, "Logs")
-                                     : CommandLineArgs.LogPath;
-                    instance = Loggers.CreateLogger("ReportManager", Path.Combine(dir, "ReportManager.log"), LogLevel.Info, 5);
-                }
-                return instance;
+                return instance ?? (instance = Loggers.CreateLogger("ReportManager", FileName(CommandLineArgs.LogPath), LogLevel.Info, 5));
             }
+        }
+
+        /// <summary>
+        /// Файл журнала в папке logPath, а если она не задана - в папке Logs рядом с программой
+        /// </summary>
+        public static string FileName(string logPath)
+        {
+            return Path.Combine(String.IsNullOrEmpty(logPath) ? Path.Combine(PathHelper.ApplicationPath, "Logs") : logPath, "ReportManager.log");
         }
     }
 }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Net.Mail;
 using System.Text;
 using System.Windows.Forms;
-using Allabex.Core.Utils;
+using Allabex.Core.Logging;
 using Allabex.ReportManager;
 using Allabex.ReportManager.ReportCommon;
 
@@ -16,8 +16,6 @@ namespace ReportManager
     /// </summary>
     public class FormSendMail : Form
     {
-        private const string LOG_FILE = "ReportManager.log";
-
         private Label lblTo;
         private TextBox txtTo;
         private Label lblFrom;
@@ -53,9 +51,9 @@ namespace ReportManager
                 lbAttachments.Items.Add(task.NameReport + ".txt");
             }
 
-            logFile = Path.Combine(String.IsNullOrEmpty(logPath) ? Path.Combine(PathHelper.ApplicationPath, "Logs") : logPath, LOG_FILE);
+            logFile = Logger.FileName(logPath);
             if (File.Exists(logFile))
-                lbAttachments.Items.Add(LOG_FILE);
+                lbAttachments.Items.Add(Path.GetFileName(logFile));
             else
                 logFile = null;
         }
@@ -91,7 +89,7 @@ namespace ReportManager
                         using (var stream = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             stream.CopyTo(log);
                         log.Position = 0;
-                        message.Attachments.Add(new Attachment(log, LOG_FILE, "text/plain"));
+                        message.Attachments.Add(new Attachment(log, Path.GetFileName(logFile), "text/plain"));
                     }
                     client.Send(message);
                 }
