@@ -848,11 +848,7 @@ namespace ReportManager
             isClosing = true;
 
             // остановка всех задач
-            string wDir;
-            if (DispatcherSettings.Current.WorkDir == "Reports\\")
-                wDir = Path.Combine(Environment.CurrentDirectory, "Reports");
-            else
-                wDir = DispatcherSettings.Current.WorkDir;
+            string wDir = DispatcherSettings.Current.WorkDirPath;
 
             foreach (ITask task in pool.tasks)
             {
