@@ -898,7 +898,7 @@ namespace ReportManager
             DeleteThread();
             // закрываем занятый порт   
             isListeningPort = false;
-            notifyIcon.Visible = true;
+            notifyIcon.Visible = false;
             if (server != null)
                 server.Stop();
 

@@ -64,6 +64,7 @@ namespace ReportManager.Tests
         {
             FormFixture.Send(port, command);
             Assert.True(process.WaitForExit(20000), "не закрылся");
+            Assert.Equal(0, process.ExitCode);
             Assert.Contains("Менеджер Печати успешно закрыт.", Log);
         }
 
