@@ -1010,8 +1010,8 @@ namespace ReportManager
                 }
                 catch (SocketException e)
                 {
-                    // WSACancelBlockingCall означает Server.Stop, такое исключение при остановке будет всегда
-                    if ((e.ToString().IndexOf("WSACancelBlockingCall") == -1) && !isListeningPort)
+                    // Interrupted (WSACancelBlockingCall) означает Server.Stop, такое исключение при остановке будет всегда
+                    if (e.SocketErrorCode != SocketError.Interrupted && !isListeningPort)
                     {
                         MessageBox.Show(e.ToString(), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         Logger.Instance.Error("Ошибка SocketException:", e);
@@ -1055,7 +1055,7 @@ namespace ReportManager
                         foreach (string s in inDoEvent)
                             if (s == RepmakerEnum.DoEventEnum.Close.ToString())
                             {
-                                CloseApplication(false);
+                                Invoke(new Action<bool>(CloseApplication), false);
                                 // работа менеджера отчетов будет завершена передапущей задачей типа управления
                                 return "";
                             }
@@ -1114,7 +1114,7 @@ namespace ReportManager
                 string specialCommandRM = param.Length == 7? "" : param[7];
                 if (specialCommandRM == "CloseReportManager")
                 {
-                    CloseApplication(false);
+                    Invoke(new Action<bool>(CloseApplication), false);
                     return "";
                 }
                 DataTable tableSetting = new DataTable();

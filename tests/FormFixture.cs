@@ -85,7 +85,7 @@ namespace ReportManager.Tests
         /// <summary>Команда по TCP в Unicode, как её читает AcceptTaskListener; ответ сервера</summary>
         public static string Send(int port, string command)
         {
-            using (var client = new TcpClient("127.0.0.1", port))
+            using (var client = new TcpClient("127.0.0.1", port) {ReceiveTimeout = 20000})
             {
                 NetworkStream stream = client.GetStream();
                 byte[] bytes = Encoding.Unicode.GetBytes(command);
@@ -99,9 +99,10 @@ namespace ReportManager.Tests
             return Send(Port, command);
         }
 
-        public void SendPipe(string command)
+        /// <summary>Команда в канал; под Mono канал с полным путём - это сокет по этому пути</summary>
+        public static void SendPipe(string command, string name = "REPORT_MANAGER_PIPE")
         {
-            using (var pipe = new NamedPipeClientStream(".", "REPORT_MANAGER_PIPE", PipeDirection.InOut))
+            using (var pipe = new NamedPipeClientStream(".", name, PipeDirection.InOut))
             {
                 pipe.Connect(5000);
                 byte[] bytes = Encoding.Unicode.GetBytes(command);
@@ -190,9 +191,6 @@ namespace ReportManager.Tests
         public void Dispose()
         {
             Send("@task:DoEvent=Close");
-            // под Mono остановка второго слушателя порта (после смены порта) показывает окно об ошибке сокета
-            for (int i = 0; i < 30; i++, Thread.Sleep(100))
-                AnswerDialogs();
         }
     }
 

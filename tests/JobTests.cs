@@ -9,8 +9,10 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Allabex.Core.Functions;
 using Allabex.ReportManager;
 using Allabex.ReportManager.ReportCommon;
+using Microsoft.Win32;
 using Xunit;
 
 namespace ReportManager.Tests
@@ -76,7 +78,7 @@ namespace ReportManager.Tests
         public void PipeTaskIsFinished()
         {
             Guid id = Guid.NewGuid();
-            f.SendPipe(f.Task(id, "Канал"));
+            FormFixture.SendPipe(f.Task(id, "Канал"));
             Assert.Contains("Иванов", File.ReadAllText(f.WaitStatus(id, "Завершен")[3]));
         }
 
@@ -258,9 +260,13 @@ namespace ReportManager.Tests
                     d.Controls.Find("txtWorkDir", true)[0].Text = workDir + "2";
                     ((Button) d.Controls.Find("btnOK", true)[0]).PerformClick();
                 };
+            string registryPort = Functions.ReadRegisrty("PORT");
             f.Click("tbtnPreferences");
             FormFixture.WaitFor(() => { try { return FormFixture.Send(port, "@command:CloseApplication") == "RM"; } catch (SocketException) { return false; } }, "новый порт не слушается");
             f.Port = port;
+            // порт в реестре пользователя - как был до теста
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Allabex\\ReportManager"))
+                if (registryPort == null) key.DeleteValue("PORT"); else key.SetValue("PORT", registryPort);
             DispatcherSettings.Current.WorkDir = workDir;
             Assert.Contains("<WorkDir>" + workDir + "2</WorkDir>", File.ReadAllText(CommandLineArgs.ConfigPath));
         }

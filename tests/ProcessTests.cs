@@ -15,7 +15,9 @@ namespace ReportManager.Tests
         private readonly string dir = Path.Combine(Path.GetTempPath(), "rm process " + Guid.NewGuid().ToString("N"));
         private readonly int port = FormFixture.FreePort() % 1000 + 16000;
         private Process process;
+        private readonly Process tray = Process.Start(new ProcessStartInfo("trayer") {UseShellExecute = false});
 
+        /// <summary>Область уведомлений (trayer) на дисплее, как у пользователя: значок программы встраивается в неё</summary>
         public ProcessTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "logs"));
@@ -60,9 +62,9 @@ namespace ReportManager.Tests
             return Path.Combine(job, "Update", "update.log");
         }
 
-        private void AssertClosedBy(string command)
+        private void AssertClosedBy(Action send)
         {
-            FormFixture.Send(port, command);
+            send();
             Assert.True(process.WaitForExit(20000), "не закрылся");
             Assert.Equal(0, process.ExitCode);
             Assert.Contains("Менеджер Печати успешно закрыт.", Log);
@@ -78,7 +80,7 @@ namespace ReportManager.Tests
             Assert.Equal("RM", FormFixture.Send(port, "@command:CloseApplication"));
             FormFixture.Send(port, String.Format("@task:NameReport=Процесс\nTemplateName={0}\nReportData=<D><T><a>Строка</a></T></D>", template));
             FormFixture.WaitFor(() => Directory.Exists(Path.Combine(dir, "out")) && Directory.GetFiles(Path.Combine(dir, "out")).Any(), "нет отчёта в WorkDir");
-            AssertClosedBy("@task:DoEvent=Close");
+            AssertClosedBy(() => FormFixture.Send(port, "@task:DoEvent=Close"));
             Assert.False(File.Exists(updateLog) && File.ReadAllText(updateLog).Contains("Доступна новая версия"));
         }
 
@@ -96,12 +98,20 @@ namespace ReportManager.Tests
                   "</CacheBaseDir><CacheSizeLimit>2000</CacheSizeLimit>", "");
             FormFixture.WaitFor(() => Directory.GetFiles(cache).Length == 2 && !File.Exists(Path.Combine(cache, "0.bin")), "кэш не очищен");
             Assert.Contains("Доступна новая версия 99.0", File.ReadAllText(updateLog));
-            AssertClosedBy("g•t•m•n•#p•excel•gen•CloseReportManager");
+            AssertClosedBy(() => FormFixture.Send(port, "g•t•m•n•#p•excel•gen•CloseReportManager"));
+        }
+
+        [Fact]
+        public void ClosesByCommandThroughThePipe()
+        {
+            Start("<WorkDir>" + dir + "/out</WorkDir>", "/NOUPDATE");
+            AssertClosedBy(() => FormFixture.SendPipe("@task:DoEvent=Close", Path.Combine(dir, "CoreFxPipe_REPORT_MANAGER_PIPE")));
         }
 
         public void Dispose()
         {
             if (process != null && !process.HasExited) process.Kill();
+            tray.Kill();
         }
     }
 }
