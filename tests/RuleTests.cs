@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Allabex.Core.Repmaker;
+using Allabex.Core.ReportManager.Enumerators;
 using Allabex.ReportManager;
+using Allabex.ReportManager.ReportCommon;
 using Xunit;
 
 namespace ReportManager.Tests
@@ -71,6 +75,42 @@ namespace ReportManager.Tests
             var tasks = PoolDispatcher.Instance.tasks.Where(t => t.ID == older || t.ID == newer).OrderBy(t => t.ID == newer).ToList();
             Assert.Equal(new[] {false, true}, tasks.Select(t => t.Protocol.ToString().Contains("Версия установленного Менеджера Печати устарела")));
             Assert.True(tasks[1].NeedNewVersion);
+        }
+
+        [Fact]
+        public void NoPingOfATaskAfterItsFinalStatus()
+        {
+            Guid id = Guid.NewGuid();
+            var events = new List<ReportStatus?>();
+            Func<bool> finished = () => { lock (events) return events.Contains(ReportStatus.Success); };
+            EventHandler<TaskEvent> status = (s, e) =>
+                {
+                    if (e.Task.ID != id) return;
+                    lock (events) events.Add(e.Task.Status);
+                    // задача дольше такта таймера пинга в расчёте
+                    if (e.Task.Status == ReportStatus.Execute) Thread.Sleep(700);
+                };
+            // пинг, пойманный до конечного статуса, доходит после него, если смена статуса его не ждёт
+            EventHandler<TaskEvent> ping = (s, e) =>
+                {
+                    if (e.Task.ID != id) return;
+                    SpinWait.SpinUntil(finished, 1500);
+                    lock (events) events.Add(null);
+                };
+            PoolDispatcher.Instance.ReportStatusChanged += status;
+            PoolDispatcher.Instance.ReportPingChanged += ping;
+            try
+            {
+                f.Send(f.Task(id, "Пинг"));
+                FormFixture.WaitFor(finished, "не завершена");
+                Thread.Sleep(200);
+            }
+            finally
+            {
+                PoolDispatcher.Instance.ReportStatusChanged -= status;
+                PoolDispatcher.Instance.ReportPingChanged -= ping;
+            }
+            lock (events) Assert.Equal(ReportStatus.Success, events.Last());
         }
 
         [Fact]

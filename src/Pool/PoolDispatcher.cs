@@ -109,11 +109,9 @@ namespace Allabex.ReportManager
 
         private void CheckTask(object state)
         {
-            ITask[] running;
             lock (tasks)
-                running = tasks.Where(t => t.Status == ReportStatus.Execute || t.Status == ReportStatus.DataExecute).ToArray();
-            foreach (ITask task in running)
-                Raise(ReportPingChanged, task);
+                foreach (ITask task in tasks.Where(t => t.Status == ReportStatus.Execute || t.Status == ReportStatus.DataExecute))
+                    Raise(ReportPingChanged, task);
         }
 
         internal void OnReportStatusChanged(ITask task)

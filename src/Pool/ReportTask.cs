@@ -65,8 +65,12 @@ namespace Allabex.ReportManager
 
         public void ChangeStatus(ReportStatus status)
         {
-            Status = status;
-            pool.OnReportStatusChanged(this);
+            // под замком пула, под которым таймер шлёт пинги: после конечного статуса пинга задачи не будет
+            lock (pool.tasks)
+            {
+                Status = status;
+                pool.OnReportStatusChanged(this);
+            }
         }
 
         public void Stop()
