@@ -253,21 +253,34 @@ namespace ReportManager.Tests
         {
             int port = FormFixture.FreePort() % 1000 + 17000;
             string workDir = DispatcherSettings.Current.WorkDir;
+            string registryPort = Functions.ReadRegisrty("PORT"), afterWarning = null;
             f.OnDialog = d =>
                 {
                     if (!(d is frmSettings)) return;
+                    var ok = (Button) d.Controls.Find("btnOK", true)[0];
+                    // порт, который сервер не слушает, не принимается
+                    d.Controls.Find("txtPort", true)[0].Text = "19000";
+                    ok.PerformClick();
+                    afterWarning = Functions.ReadRegisrty("PORT");
                     d.Controls.Find("txtPort", true)[0].Text = port.ToString();
                     d.Controls.Find("txtWorkDir", true)[0].Text = workDir + "2";
-                    ((Button) d.Controls.Find("btnOK", true)[0]).PerformClick();
+                    ok.PerformClick();
                 };
-            string registryPort = Functions.ReadRegisrty("PORT");
-            f.Click("tbtnPreferences");
-            FormFixture.WaitFor(() => { try { return FormFixture.Send(port, "@command:CloseApplication") == "RM"; } catch (SocketException) { return false; } }, "новый порт не слушается");
-            f.Port = port;
-            // порт в реестре пользователя - как был до теста
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Allabex\\ReportManager"))
-                if (registryPort == null) key.DeleteValue("PORT"); else key.SetValue("PORT", registryPort);
-            DispatcherSettings.Current.WorkDir = workDir;
+            try
+            {
+                f.Click("tbtnPreferences");
+                FormFixture.WaitFor(() => { try { return FormFixture.Send(port, "@command:CloseApplication") == "RM"; } catch (SocketException) { return false; } }, "новый порт не слушается");
+                f.Port = port;
+            }
+            finally
+            {
+                // порт в реестре пользователя - как был до теста
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Allabex\\ReportManager"))
+                    if (registryPort == null) key.DeleteValue("PORT", false); else key.SetValue("PORT", registryPort);
+                DispatcherSettings.Current.WorkDir = workDir;
+            }
+            f.WaitMessage("Порт должен быть числом от 1 до 18999.");
+            Assert.Equal(registryPort, afterWarning);
             Assert.Contains("<WorkDir>" + workDir + "2</WorkDir>", File.ReadAllText(CommandLineArgs.ConfigPath));
         }
 

@@ -106,9 +106,9 @@ namespace ReportManager
         private void btnOK_Click(object sender, EventArgs e)
         {
             int newPort;
-            if (!int.TryParse(txtPort.Text.Trim(), out newPort) || newPort < 1 || newPort > 65535)
+            if (!int.TryParse(txtPort.Text.Trim(), out newPort) || newPort < 1 || newPort > 18999)
             {
-                MessageBox.Show("Порт должен быть числом от 1 до 65535.", "Настройки", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show("Порт должен быть числом от 1 до 18999.", "Настройки", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             if (txtWorkDir.Text.Trim().Length == 0)
