@@ -13,7 +13,7 @@ namespace ReportManager.Tests
     public class ProcessTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "rm process " + Guid.NewGuid().ToString("N"));
-        private readonly int port = FormFixture.FreePort() % 1000 + 16000;
+        private readonly int port = FormFixture.FreePort();
         private Process process;
         private readonly Process tray = Process.Start(new ProcessStartInfo("trayer") {UseShellExecute = false});
 

@@ -90,11 +90,13 @@ namespace ReportManager.Tests
                     // задача дольше такта таймера пинга в расчёте
                     if (e.Task.Status == ReportStatus.Execute) Thread.Sleep(700);
                 };
-            // пинг, пойманный до конечного статуса, доходит после него, если смена статуса его не ждёт
+            // пинг, пойманный до конечного статуса, доходит после него, если смена статуса его не ждёт;
+            // ждёт только первый пинг, чтобы пинги не держали блокировку пула друг за другом
+            int pinged = 0;
             EventHandler<TaskEvent> ping = (s, e) =>
                 {
                     if (e.Task.ID != id) return;
-                    SpinWait.SpinUntil(finished, 1500);
+                    if (Interlocked.Exchange(ref pinged, 1) == 0) SpinWait.SpinUntil(finished, 1500);
                     lock (events) events.Add(null);
                 };
             PoolDispatcher.Instance.ReportStatusChanged += status;
