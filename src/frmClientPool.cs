@@ -183,6 +183,7 @@ namespace ReportManager
                 if (m_pipeServer != null)
                     m_pipeServer.Dispose();
                 CloseApplication(false);
+                return;
             }
             // если закрытие по нажатию кнопки X, то только спрятать окно
             e.Cancel = true;
@@ -587,11 +588,6 @@ namespace ReportManager
 
         private static bool RunExcel(List<string> vbaModules, List<string> VbaFunctions, string filepath, DataTable nastr)
         {
-
-            if (String.IsNullOrEmpty(CommandLineArgs.ModulesPath))
-                return false;
-
-
             // если в папке Modules нет всех модулей, то используется путь из аргумента ModulesPath
             string modulesDir = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Modules");
             if (Directory.Exists(modulesDir))
@@ -611,6 +607,8 @@ namespace ReportManager
 
             if (modulesDir == null)
             {
+                if (String.IsNullOrEmpty(CommandLineArgs.ModulesPath))
+                    return false;
                 foreach (string vbaModule in vbaModules)
                 {
                     string vbaModulePath = Path.Combine(CommandLineArgs.ModulesPath, vbaModule);
@@ -718,6 +716,11 @@ namespace ReportManager
                 MessageBox.Show("Не удалось запустить Excel:" + Environment.NewLine + strEx, "Ошибка запуска отчёта",
                                 MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 running = false;
+                try
+                {
+                    objExcel.GetType().InvokeMember("Quit", BindingFlags.InvokeMethod, null, objExcel, null);
+                }
+                catch {}
             }
             if (running)
                 objExcel.GetType().InvokeMember("Visible", BindingFlags.SetProperty, null, objExcel, new object[] { true });
@@ -844,19 +847,7 @@ namespace ReportManager
         /// </summary>
         private void CloseApplication(bool QuestionByDelete)
         {
-            // флаг: закрывается приложение
-            isClosing = true;
-
-            // остановка всех задач
             string wDir = DispatcherSettings.Current.WorkDirPath;
-
-            foreach (ITask task in pool.tasks)
-            {
-                task.TaskParams.ErrorCode = RepmakerEnum.ErrorCode.ErrorCancelTask;
-                task.ReportDataQuery = "";
-                if (task.Status != ReportStatus.Execute) continue;
-                task.Stop();
-            }
 
             // удаление остатков после себя
             if (Directory.Exists(wDir))
@@ -894,6 +885,18 @@ namespace ReportManager
                         catch { }
                     }
                 }
+            }
+
+            // флаг: закрывается приложение
+            isClosing = true;
+
+            // остановка всех задач
+            foreach (ITask task in pool.tasks)
+            {
+                task.TaskParams.ErrorCode = RepmakerEnum.ErrorCode.ErrorCancelTask;
+                task.ReportDataQuery = "";
+                if (task.Status != ReportStatus.Execute) continue;
+                task.Stop();
             }
             DeleteThread();
             // закрываем занятый порт   
@@ -1011,7 +1014,7 @@ namespace ReportManager
                 catch (SocketException e)
                 {
                     // Interrupted (WSACancelBlockingCall) означает Server.Stop, такое исключение при остановке будет всегда
-                    if (e.SocketErrorCode != SocketError.Interrupted && !isListeningPort)
+                    if (e.SocketErrorCode != SocketError.Interrupted && isListeningPort)
                     {
                         MessageBox.Show(e.ToString(), "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                         Logger.Instance.Error("Ошибка SocketException:", e);
@@ -1199,7 +1202,7 @@ namespace ReportManager
                     bool isNumber = Int32.TryParse(arrayNewVersion[i], out numberInNewVersion);
                     if (!isNumber) numberInNewVersion = 0;
                     int numberInCurrentVersion = 0;
-                    isNumber = Int32.TryParse(arrayCurrentVersion[i], out numberInCurrentVersion);
+                    isNumber = i < arrayCurrentVersion.Length && Int32.TryParse(arrayCurrentVersion[i], out numberInCurrentVersion);
                     if (!isNumber) numberInCurrentVersion = 0;
                     if (numberInNewVersion > numberInCurrentVersion)
                     {

@@ -70,11 +70,27 @@ namespace ReportManager.Tests
         {
             Guid older = Guid.NewGuid(), newer = Guid.NewGuid();
             f.Send(f.Task(older, "Старый клиент", "RMVersion=2.0.99"));
-            f.Send(f.Task(newer, "Новый клиент", "RMVersion=2.1.0.1"));
+            // установлена 2.1.0.0: у новой версии частей больше, первые равны
+            f.Send(f.Task(newer, "Новый клиент", "RMVersion=2.1.0.0.1"));
             f.WaitStatus(newer, "Завершен");
             var tasks = PoolDispatcher.Instance.tasks.Where(t => t.ID == older || t.ID == newer).OrderBy(t => t.ID == newer).ToList();
             Assert.Equal(new[] {false, true}, tasks.Select(t => t.Protocol.ToString().Contains("Версия установленного Менеджера Печати устарела")));
             Assert.True(tasks[1].NeedNewVersion);
+        }
+
+        [Fact]
+        public void CancelAtTheExitQuestionKeepsTheProgramAndItsTasks()
+        {
+            Guid id = Guid.NewGuid();
+            f.Send(f.Task(id, "До выхода"));
+            f.WaitStatus(id, "Завершен");
+            File.WriteAllText(Path.Combine(DispatcherSettings.Current.WorkDirPath, "прежний.htm"), "");
+            f.Answer = DialogResult.Cancel;
+            f.Click("tbtnExit");
+            f.WaitMessage("Вы хотите их удалить прежде чем закрыть программу?");
+            f.Settle();
+            Assert.Equal(RepmakerEnum.ErrorCode.NoError, PoolDispatcher.Instance.tasks.Single(t => t.ID == id).TaskParams.ErrorCode);
+            Assert.False((bool) typeof(frmClientPool).GetField("isClosing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.Form));
         }
 
         [Fact]
