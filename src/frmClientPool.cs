@@ -231,7 +231,7 @@ namespace ReportManager
         /// </summary>
         private void frmClientPool_Load(object sender, EventArgs e)
         {
-            ((ITextLogger) Logger.Instance).Info(
+            Logger.Instance.Info(
                 String.Format("Менеджер Печати успешно запущен (версия '{0}').", PathHelper.Version));
 
             RunPipe();
@@ -328,7 +328,7 @@ namespace ReportManager
             List<string> logs = GetListFiles(DispatcherSettings.Current.WorkDir, new List<string> {"log"});
             foreach (string logFile in logs)
             {
-                new TaskTemplate("", "", "", (DataTable) null, "excel");
+                new TaskTemplate("", "", "", null, "excel");
             }
         }
 
@@ -909,7 +909,7 @@ namespace ReportManager
             try
             {
                 Close();
-                ((ITextLogger) Logger.Instance).Info("Менеджер Печати успешно закрыт.");
+                Logger.Instance.Info("Менеджер Печати успешно закрыт.");
             }
             catch
             {
@@ -987,15 +987,15 @@ namespace ReportManager
                             {
                                 var buff = new byte[4096];
                                 bytesCount = stream.Read(buff, 0, buff.Length);
-                                if (m_writeLog) ((ITextLogger) Logger.Instance).Info(String.Format("countBytes : {0}", bytesCount));
+                                if (m_writeLog) Logger.Instance.Info(String.Format("countBytes : {0}", bytesCount));
                                 var sms = new byte[bytesCount];
                                 Buffer.BlockCopy(buff, 0, sms, 0, bytesCount);
                                 string command = Encoding.Unicode.GetString(sms);
-                                if (m_writeLog) ((ITextLogger) Logger.Instance).Info(String.Format("command : {0}", command));
+                                if (m_writeLog) Logger.Instance.Info(String.Format("command : {0}", command));
                                 body += command;
                             } while (stream.DataAvailable);
 
-                            if (m_writeLog) ((ITextLogger) Logger.Instance).Info(String.Format("command_end : {0}", body));
+                            if (m_writeLog) Logger.Instance.Info(String.Format("command_end : {0}", body));
                             body = body.TrimEnd('\0');
                             if (body != "")
                             {
@@ -1042,16 +1042,16 @@ namespace ReportManager
             }
             ITask task = null;
 
-            if (m_writeLog) ((ITextLogger) Logger.Instance).Info("pos 00\n" + command);
+            if (m_writeLog) Logger.Instance.Info("pos 00\n" + command);
             if (command.StartsWith("@"))
             {
                 // если пришла команда "@task:..." создаём новую задачу
                 if (command.StartsWith("@task:"))
                 {
                     command = command.Substring(6);
-                    if (m_writeLog) ((ITextLogger) Logger.Instance).Info("pos 01\n" + command);
+                    if (m_writeLog) Logger.Instance.Info("pos 01\n" + command);
                     TaskCommands comm = new TaskCommands(command);
-                    if (m_writeLog) ((ITextLogger) Logger.Instance).Info("pos 02\n" + TaskCommands.DescriptionTaskCommands(comm));
+                    if (m_writeLog) Logger.Instance.Info("pos 02\n" + TaskCommands.DescriptionTaskCommands(comm));
                     if (comm.DoEvent != null)
                     {
                         string[] inDoEvent = comm.DoEvent.Split('|');
@@ -1065,22 +1065,22 @@ namespace ReportManager
                             else if (s == RepmakerEnum.DoEventEnum.Copy.ToString() || s == RepmakerEnum.DoEventEnum.DeSerializable.ToString())
                             {
                                 if (m_writeLog)
-                                    ((ITextLogger) Logger.Instance).Info("pos 03\n" +
+                                    Logger.Instance.Info("pos 03\n" +
                                                          TaskCommands.DescriptionTaskCommands(comm));
                                 comm = comm.Deserializable(comm.SerializableData);
                                 if (m_writeLog)
-                                    ((ITextLogger) Logger.Instance).Info("pos 04\n" +
+                                    Logger.Instance.Info("pos 04\n" +
                                                          TaskCommands.DescriptionTaskCommands(comm));
                             }
                     }
 
                     try
                     {                        
-                        if (m_writeLog) ((ITextLogger) Logger.Instance).Info("pos 1\n" + TaskCommands.DescriptionTaskCommands(comm));
+                        if (m_writeLog) Logger.Instance.Info("pos 1\n" + TaskCommands.DescriptionTaskCommands(comm));
                         TaskTemplate taskTemplate = new TaskTemplate(comm);
-                        if (m_writeLog) ((ITextLogger) Logger.Instance).Info("pos 2\n" + TaskTemplate.DescriptionTaskTemplate(taskTemplate));
+                        if (m_writeLog) Logger.Instance.Info("pos 2\n" + TaskTemplate.DescriptionTaskTemplate(taskTemplate));
                         task = pool.Add(taskTemplate, taskTemplate.TaskParams.ModeForced);
-                        if (m_writeLog) ((ITextLogger) Logger.Instance).Info("pos 3\n" + DescriptionITask(task));
+                        if (m_writeLog) Logger.Instance.Info("pos 3\n" + DescriptionITask(task));
                     }
                     catch (Exception e)
                     {
@@ -1104,7 +1104,7 @@ namespace ReportManager
             {
                 // первоначальная реализация старой версии
                 string[] param = command.Split('•');
-                ((ITextLogger) Logger.Instance).Error(String.Format("Некорректная строка запуска задачи: '{0}'", command));
+                Logger.Instance.Error(String.Format("Некорректная строка запуска задачи: '{0}'", command));
                 //0-guid; 1-nameTemplate; 2-mode; 3-nameSetting; 4-pathDB; 5-modeOut; 6-generator; 7 - типер задача
                 if ((param.Length < 7) | (param.Length > 8))
                 {
@@ -2101,7 +2101,7 @@ namespace ReportManager
 
         private void m_poolNamedPipe_ErrorMessageRecived(object sender, PipeServer.ErrorMessageEventArgs e)
         {
-            ((ITextLogger) Logger.Instance).Error(e.ErrorMessage);
+            Logger.Instance.Error(e.ErrorMessage);
         }
 
         /// <summary>
@@ -2129,8 +2129,8 @@ namespace ReportManager
                  
                 if (command.TaskParams != null && command.TaskParams.UpdateTask != 2)
                 {
-                    ((ITextLogger) Logger.Instance).Info("Use Pipe");
-                    ((ITextLogger) Logger.Instance).Info(TaskCommands.DescriptionTaskCommands(command));
+                    Logger.Instance.Info("Use Pipe");
+                    Logger.Instance.Info(TaskCommands.DescriptionTaskCommands(command));
                 }
 
                 var taskTemplate = new TaskTemplate(command);
