@@ -626,7 +626,6 @@ namespace ReportManager
             object objExcel = Activator.CreateInstance(objExcelType);
             try
             {
-                objExcel.GetType();
                 Object workbooks = objExcel.GetType().InvokeMember("Workbooks",
                                                                    BindingFlags.GetProperty, null, objExcel, null);
                 object[] args = {filepath};
@@ -1388,8 +1387,8 @@ namespace ReportManager
                     notifyIcon.BalloonTipText =
                         !taskCancel
                             ? (errorTask != ""
-                                   ? (Allabex.Core.Repmaker.RepmakerEnum.errMessage.ContainsKey(errorTask)
-                                          ? Allabex.Core.Repmaker.RepmakerEnum.errMessage[errorTask]
+                                   ? (RepmakerEnum.errMessage.ContainsKey(errorTask)
+                                          ? RepmakerEnum.errMessage[errorTask]
                                           : "Код ошибки не определён (err).")
                                    : (!isStatusFile
                                           ? "Сгенерирован новый отчет."
