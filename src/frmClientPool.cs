@@ -2176,7 +2176,7 @@ namespace ReportManager
             }
         }
 
-        private void settingsForm_UpdateEvent(object sender, ViewEventArgs2 e)
+        private void settingsForm_UpdateEvent(object sender, ViewEventArgs e)
         {
             string password;
             switch (e.Event)
@@ -2759,11 +2759,11 @@ namespace ReportManager
             public T Data { get; private set; }
         }
 
-        public class ViewEventArgs2 : ViewEventArgs<object[]>
+        public class ViewEventArgs : ViewEventArgs<object[]>
         {
             public string Event { get; private set; }
 
-            public ViewEventArgs2(string ev, params object[] data) : base(data)
+            public ViewEventArgs(string ev, params object[] data) : base(data)
             {
                 Event = ev;
             }

@@ -64,7 +64,7 @@ namespace ReportManager
         /// <summary>
         /// Команды обновлению: UPDATE_START, UPDATE_STOP, UPDATE_PARAMS_CHANGE, UPDATE_SETTINGS_CLOSED
         /// </summary>
-        public event EventHandler<frmClientPool.ViewEventArgs2> UpdateEvent;
+        public event EventHandler<frmClientPool.ViewEventArgs> UpdateEvent;
 
         public frmSettings(AppUpdate appUpdate)
         {
@@ -100,7 +100,7 @@ namespace ReportManager
         private void RaiseUpdateEvent(string ev)
         {
             if (UpdateEvent != null)
-                UpdateEvent(this, new frmClientPool.ViewEventArgs2(ev));
+                UpdateEvent(this, new frmClientPool.ViewEventArgs(ev));
         }
 
         private void btnOK_Click(object sender, EventArgs e)
