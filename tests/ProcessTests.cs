@@ -15,9 +15,9 @@ namespace ReportManager.Tests
         private readonly string dir = Path.Combine(Path.GetTempPath(), "rm process " + Guid.NewGuid().ToString("N"));
         private readonly int port = FormFixture.FreePort();
         private Process process;
+        /// <summary>Область уведомлений (trayer) на дисплее, как у пользователя: значок программы встраивается в неё</summary>
         private readonly Process tray = Process.Start(new ProcessStartInfo("trayer") {UseShellExecute = false});
 
-        /// <summary>Область уведомлений (trayer) на дисплее, как у пользователя: значок программы встраивается в неё</summary>
         public ProcessTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "logs"));
